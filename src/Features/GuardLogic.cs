@@ -1,5 +1,3 @@
-using Jotunn.Entities;
-
 namespace BetterSummon.Features;
 
 /// <summary>Décisions de la boucle de garde, sans accès au jeu.</summary>

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using BetterSummon.Features;
-using Jotunn.Managers;
 using UnityEngine;
 using Valheim.UI;
 using Object = UnityEngine.Object;
