@@ -84,6 +84,11 @@ public class RuleTests
         Assert.Equal(new[] { "Archer", "Épée + bouclier bois", "Épée" }, pairs.Select(v => v.Label));
         Assert.Equal(new[] { 1 }, pairs[0].ShieldIndices);
         Assert.Equal(new[] { 1 }, pairs[1].WeaponIndices);
+
+        var shieldsOnly = new StaffInfo();
+        shieldsOnly.Variants.Add(new VariantInfo { Prefab = "Skeleton" });
+        shieldsOnly.Variants[0].RandomShields.AddRange(new[] { "ShieldWood", null });
+        Assert.Equal(VariantKind.Prefab, Assert.Single(Variants.For(shieldsOnly)).Kind);
     }
 
     [Fact]

@@ -82,9 +82,9 @@ public static class Variants
         // Null shield entries form their own group keyed by null, representing no shield.
         var shields = only.RandomShields.Select((n, i) => (n, i)).GroupBy(x => x.n).ToList();
 
-        if (weapons.Count == 0 && shields.Count == 0)
+        if (weapons.Count == 0)
         {
-            // Pas d'équipement aléatoire : une seule variante, la créature elle-même.
+            // Pas d'arme aléatoire : une seule variante, la créature elle-même.
             result.Add(new Variant { Kind = VariantKind.Prefab, Prefab = only.Prefab,
                                      Label = Label(only.Prefab, only.CreatureName), IconItem = Icon(only.Prefab) });
             return result;
