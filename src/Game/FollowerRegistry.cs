@@ -52,14 +52,14 @@ internal static class FollowerRegistry
         count = 0;
         maxRadius = 0.5f;
 
-        string player_ = player.GetPlayerName();
-        if (!_byPlayer.TryGetValue(player_, out var list)) return false;
+        string playerName = player.GetPlayerName();
+        if (!_byPlayer.TryGetValue(playerName, out var list)) return false;
 
         index = list.IndexOf(Id(character));
         count = list.Count;
         // With no radius entry the default of 0.5 is overwritten by 0; in practice every listed
         // player has one.
-        _maxRadius.TryGetValue(player_, out maxRadius);
+        _maxRadius.TryGetValue(playerName, out maxRadius);
         return index >= 0;
     }
 
