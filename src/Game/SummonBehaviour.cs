@@ -85,9 +85,9 @@ internal static class SummonBehaviour
         var character = ai.m_character;
 
         if (character == null || !FollowerRegistry.IsSummon(character, out _)) return;
-        var instance = ai.m_nview;
+        var nview = ai.m_nview;
         // Only the ZDO owner applies behaviour, so clients don't fight over the same creature.
-        if (!instance || !instance.IsValid() || !instance.IsOwner()) return;
+        if (!nview || !nview.IsValid() || !nview.IsOwner()) return;
 
         int id = ai.GetInstanceID();
         if (!_states.TryGetValue(id, out var state)) _states[id] = state = new State();
@@ -97,7 +97,7 @@ internal static class SummonBehaviour
         // are never removed.
         state.NextTick = Time.time + 0.5f; // 2 Hz
 
-        var zdo = instance.GetZDO();
+        var zdo = nview.GetZDO();
 
         // Le maître est figé à la première lecture.
         string owner = Initialize(zdo);
