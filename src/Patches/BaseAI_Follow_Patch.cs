@@ -34,12 +34,12 @@ internal static class BaseAI_Follow_Patch
         if (owner == null) return true;
 
         if (!FollowerRegistry.IsSummon(character, out _)) return true;
-        if (!FollowerRegistry.TryGetSlot(character, owner, out int index, out int count, out float creatureRadius)) return true;
+        if (!FollowerRegistry.TryGetSlot(character, owner, out int index, out int count, out float maxRadius)) return true;
 
         // Spacing never drops below one diameter plus a unit, so large creatures don't overlap: a
         // radius of 1.5 forces at least 4.
-        float spacing    = System.Math.Max(c.FormationSpacing.Value, 2f * creatureRadius + 1f);
-        float inner      = c.FormationRadius.Value + creatureRadius;
+        float spacing    = System.Math.Max(c.FormationSpacing.Value, 2f * maxRadius + 1f);
+        float inner      = c.FormationRadius.Value + maxRadius;
         // The arrival tolerance is at least one unit even for small creatures.
         float creatureR  = System.Math.Max(1f, character.GetRadius());
         var heading      = FollowerRegistry.Heading(owner);
