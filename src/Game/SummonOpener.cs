@@ -63,8 +63,7 @@ internal sealed class SummonGroupConfig : ScriptableObject, IRadialConfig
 
         for (int n = 0; n < variants.Count; n++)
         {
-            int
-                index = n;
+            int index = n;
             var v = variants[n];
             elements.Add(Element(v.Label + (n == current ? "  ✓" : ""),
                                  Icons.Item(v.IconItem) ?? Sprite,
