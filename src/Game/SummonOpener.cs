@@ -125,7 +125,7 @@ internal sealed class SummonGroupConfig : ScriptableObject, IRadialConfig
     private static RadialMenuElement Element(string name, Sprite icon, System.Func<bool> interact)
     {
         // Cloned from the emote element template so it inherits the native layout.
-        var e = (RadialMenuElement)Object.Instantiate(RadialData.SO.EmoteElement);
+        var e = Object.Instantiate(RadialData.SO.EmoteElement);
         e.Name           = name;
         e.Interact       = interact;
         e.CloseOnInteract = () => true;
